@@ -43,7 +43,7 @@ namespace MS_Startup
                     }
                     dr.Close();
                 }
-                catch (Exception)
+                catch (SqlException e) when (e.Number == 208)
                 // if the database is older than GoldMine version 11, SP3 (mr2), then vuLoginInfo does not exist yet
                 {
                     if (sLogin.ToUpper().Equals("SITEADMIN"))

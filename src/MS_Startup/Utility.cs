@@ -474,7 +474,7 @@ namespace MS_Startup
                 bool mayAdd = true;
 
                 string keyPath = @"SOFTWARE\Microsoft\Office\16.0\Access\Security\Trusted Locations";
-                using (RegistryKey registryKey = Registry.CurrentUser.OpenSubKey(keyPath))
+                using (RegistryKey registryKey = Registry.CurrentUser.CreateSubKey(keyPath))
                 {
                     //loop through each melmeza location
                     foreach (string subKeyName in registryKey.GetSubKeyNames())
@@ -525,7 +525,7 @@ namespace MS_Startup
                 bool mayAdd = true;
 
                 string keyPath = @"SOFTWARE\Microsoft\Office\16.0\Access\Security\Trusted Locations";
-                using (RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(keyPath))
+                using (RegistryKey registryKey = Registry.LocalMachine.CreateSubKey(keyPath))
                 {
                     //loop through each melmeza location
                     foreach (string subKeyName in registryKey.GetSubKeyNames())

@@ -28,6 +28,8 @@ namespace MS_Startup.Tests
             Assert.Equal("siteadmin|||0|||1|||" + sCredentials, DB.checkValidLogin("siteadmin", "siteadmin", oSql.sOlderServer, "GoldMine", sCredentials));
             Assert.Equal("", DB.checkValidLogin("JSMITH", "js-pass", oSql.sOlderServer, "GoldMine", sCredentials));
             Assert.Equal("", DB.checkValidLogin("NOBODY", "NOBODY", oSql.sOlderServer, "GoldMine", sCredentials));
+            // only a missing vuLoginInfo means an older database: another error is not taken for one
+            Assert.StartsWith("Error: Invalid column name", DB.checkValidLogin("JSMITH", "JSMITH", oSql.sFailingServer, "GoldMine", sCredentials));
         }
 
         [Fact]

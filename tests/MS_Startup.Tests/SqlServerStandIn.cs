@@ -7,19 +7,23 @@ using System.Net.Sockets;
 namespace MS_Startup.Tests
 {
     /// <summary>
-    /// Starts the SQL Server stand-in (stubs/sqlserver) twice on free ports: a GoldMine 11 SP3 database and an older one.
+    /// Starts the SQL Server stand-in (stubs/sqlserver) on free ports: a GoldMine 11 SP3 database, an older one, and one
+    /// whose vuLoginInfo can't be read (it lacks its columns).
     /// </summary>
     public class SqlServerStandIn : IDisposable
     {
         public const string sCredentials = "UID=msuser;PWD=Ms-Sql#2026";
         public static readonly string sRepository = findRepository(AppDomain.CurrentDomain.BaseDirectory);
-        public readonly string sServer, sOlderServer;
-        private readonly Process oServer, oOlderServer;
+        public readonly string sServer, sOlderServer, sFailingServer;
+        private readonly Process oServer, oOlderServer, oFailingServer;
 
         public SqlServerStandIn()
         {
             oServer = start("goldmine.sql goldmine11sp3.sql", out sServer);
             oOlderServer = start("goldmine.sql", out sOlderServer);
+            string sSeed = Path.Combine(Path.GetTempPath(), "vuLoginInfoWithoutColumns.sql");
+            File.WriteAllText(sSeed, "CREATE TABLE vuLoginInfo (Login TEXT);");
+            oFailingServer = start("goldmine.sql " + sSeed, out sFailingServer);
         }
 
         private static string findRepository(string sFolder)
@@ -45,6 +49,7 @@ namespace MS_Startup.Tests
         {
             oServer.Kill();
             oOlderServer.Kill();
+            oFailingServer.Kill();
         }
     }
 }

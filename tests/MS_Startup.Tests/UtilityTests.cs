@@ -118,11 +118,8 @@ namespace MS_Startup.Tests
             foreach (RegistryKey oRoot in new[] { Registry.CurrentUser, Registry.LocalMachine })
             {
                 Action<string> verify = oRoot == Registry.CurrentUser ? (Action<string>)Utility.verifyTrustedLocation : Utility.verifyTrustedLocationMachine;
-                verify("/opt/ms");      // no Access key: nothing is written
                 Assert.Null(oRoot.OpenSubKey(sTrusted));
-
-                oRoot.CreateSubKey(sTrusted).Close();
-                verify("/opt/ms");
+                verify("/opt/ms");      // no Trusted Locations key yet (a fresh profile): it is created
                 verify("/opt/ms");
                 using (RegistryKey oKey = oRoot.OpenSubKey(sTrusted))
                 {
