@@ -33,8 +33,8 @@ namespace MS_Startup
                 try
                 {
                     // See if the login ID has siteadmin priviledges
-                    cmd.Parameters.AddWithValue("@Login", (object)sLogin ?? "");
-                    cmd.Parameters.AddWithValue("@Password", (object)sEncryptedPassword ?? "");
+                    cmd.Parameters.AddWithValue("@Login", sLogin ?? "");
+                    cmd.Parameters.AddWithValue("@Password", sEncryptedPassword ?? "");
                     cmd.CommandText = "SELECT LoginID FROM vuLoginInfo WHERE (Login =@Login AND Password = @Password AND IsSysAdmin <>0)";
                     dr = cmd.ExecuteReader();
                     if (dr.Read())
@@ -97,7 +97,7 @@ namespace MS_Startup
                 dr.Read();
                 if (dr.HasRows)
                 {
-                    sResult = Convert.ToString(dr.GetValue(0).ToString());
+                    sResult = dr.GetValue(0).ToString();
                 }
                 dr.Close();
                 return sResult;
