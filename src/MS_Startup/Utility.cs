@@ -315,12 +315,12 @@ namespace MS_Startup
             {
                 if (!Directory.Exists(sServerAWSPath))
                 {
-                    Process o = new Process();
+                    Process oProcess = new Process();
 
-                    o.StartInfo = new ProcessStartInfo(sInstallPath + "\\mount-sharedms.bat");
-                    o.Start();
-                    o.Close();
-                    o.Dispose();
+                    oProcess.StartInfo = new ProcessStartInfo(sInstallPath + "\\mount-sharedms.bat");
+                    oProcess.Start();
+                    oProcess.Close();
+                    oProcess.Dispose();
                 }
             }
             catch (Exception ex)
